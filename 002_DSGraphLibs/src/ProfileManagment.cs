@@ -1,0 +1,12 @@
+namespace DSGraphLibs
+{
+   /// <summary>
+   /// Has only a default constructor and no state.
+   /// </summary>
+   public class ProfileManagment
+   {
+        public ProfileManagment() : base()
+        {
+        }
+   }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace was.protect
+{
+    public class NotAllParametersSpecifiedException :Exception
+    {
+        public NotAllParametersSpecifiedException()
+        {
+        }
+    }
+}

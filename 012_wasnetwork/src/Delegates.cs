@@ -1,0 +1,8 @@
+namespace was.network
+{
+	public delegate void URLDetectionErrorEventHandler(object sender, URLDetectionErrorEventArgs eea);
+	/// <summary>
+	/// This is raised on the browser form's thread, from DocumentCompleted.
+	/// </summary>
+	public delegate void WebPageLoadCompleteEventHandler(object sender, WebPageLoadCompleteEventArgs dcea);
+}
