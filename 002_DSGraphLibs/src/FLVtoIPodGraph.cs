@@ -1,6 +1,15 @@
 namespace DSGraphLibs
 {
 	/// <summary>
+	/// The iPod's video codecs.
+	/// </summary>
+	public enum EIPodCodec
+	{
+		H264,
+		MPEG4
+	}
+
+	/// <summary>
 	/// iPod conversion graph; the pointers below hold its filters and the pins joining them, and
 	/// all start null until the graph is built.
 	/// </summary>

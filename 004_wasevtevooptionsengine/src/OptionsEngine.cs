@@ -128,7 +128,7 @@ namespace was.evtevo.optionsengine
         public static EResolution GetPSPResolution() {
             object val = readKeyValue("pspSize");
             if (val == null)
-                return EResolution.FourHundredEighty;          
+                return EResolution.W640xH480;          
             return (EResolution)val;
         }
 
@@ -138,7 +138,7 @@ namespace was.evtevo.optionsengine
         public static EResolution GetIPODResolution() {
             object val = readKeyValue("ipodSize");
             if (val == null)
-                return EResolution.FourHundredEighty;
+                return EResolution.W640xH480;
             return (EResolution)val;
         }
         public static void SetPCVideoFormat(EFormat fmt) {
@@ -147,7 +147,7 @@ namespace was.evtevo.optionsengine
         public static EFormat GetPCVideoFormat() {
             object val = readKeyValue("videoFormatPC");
             if (val == null)
-                return EFormat.MP4;
+                return EFormat.FORMAT_MPEG4;
             return (EFormat)val;
         }
         public static void SetIPODVideoFormat(EFormat fmt) {
@@ -156,7 +156,7 @@ namespace was.evtevo.optionsengine
         public static EFormat GetIPODVideoFormat() {
             object val = readKeyValue("videoFormatIPOD");
             if (val == null)
-                return EFormat.M4V;
+                return EFormat.FORMAT_H264;
             return (EFormat)val;
         } 
         public static void SetDoNotShowWiFiMessage (bool dontshow){

@@ -27,7 +27,7 @@ namespace was.network
 
                 byte[] res = new byte[this._payload.Length - 16];
 
-                Array.Copy(this._payload, 17, res, 0, this._payload.Length - 17);
+                Array.Copy(this._payload, 16, res, 0, this._payload.Length - 16);
 
                 return res;
             }

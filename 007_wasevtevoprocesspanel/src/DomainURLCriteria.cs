@@ -63,8 +63,7 @@ namespace was.evtevo.processpanel
             else
             {
                 string dictionaryFileName = Assembly.GetExecutingAssembly().Location;
-                dictionaryFileName = dictionaryFileName.Substring(0, dictionaryFileName.LastIndexOf("\\")) +
-                    "\\domain_criteria";
+                dictionaryFileName = Path.Combine(Path.GetDirectoryName(dictionaryFileName), "domain_criteria");
                 if (!File.Exists(dictionaryFileName)) return false;
                 FileStream fileStream = new FileStream(dictionaryFileName, FileMode.Open);
                 StreamReader tr = new StreamReader(fileStream);

@@ -38,7 +38,9 @@ namespace was.evtevo
                 return true;
 
             _sqlTools = new SQLTools();
-            _sqlTools.Server = "203.0.113.10";
+            // WAS_SQL_SERVER, when set, names the server in place of the default address.
+            string server = Environment.GetEnvironmentVariable("WAS_SQL_SERVER");
+            _sqlTools.Server = string.IsNullOrEmpty(server) ? "203.0.113.10" : server;
             _sqlTools.Database = "usage_domains";
             _sqlTools.User = "usage_user";
             _sqlTools.Password = "<password>";

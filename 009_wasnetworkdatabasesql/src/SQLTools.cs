@@ -65,9 +65,9 @@ namespace was.network.database.sql
 		    _connectThread.Join(7000);
 			
 
-		    // Only a connection still in Connecting counts as failure here; the result rests on
-		    // the state after the wait.
-		    if (_conSQL.State == System.Data.ConnectionState.Connecting)
+		    // Only a connection that is open after the wait counts as success; one still
+		    // connecting or refused is a failure.
+		    if (_conSQL.State != System.Data.ConnectionState.Open)
 		    {
 		    	return(false);
 		    }

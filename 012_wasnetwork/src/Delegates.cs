@@ -5,4 +5,8 @@ namespace was.network
 	/// This is raised on the browser form's thread, from DocumentCompleted.
 	/// </summary>
 	public delegate void WebPageLoadCompleteEventHandler(object sender, WebPageLoadCompleteEventArgs dcea);
+	/// <summary>
+	/// This is raised on the sniffer's receive thread, once per captured packet.
+	/// </summary>
+	public delegate void TraceReceivedEventHandler(object sender, CPayloadReceivedEventArgs e);
 }

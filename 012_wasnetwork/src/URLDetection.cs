@@ -101,6 +101,8 @@ namespace was.network
 			_flashBrowser.OnPageLoadComplete += new WebPageLoadCompleteEventHandler(_flashBrowser_OnPageLoadComplete);
 
 			_previousFLVURL = "";
+			// Rolling unless BeginDetection(uri) names a target.
+			_isRolling = true;
 		}
 
 		#endregion
@@ -178,7 +180,6 @@ namespace was.network
 			// Clearing first keeps packets from an earlier run from being parsed in this one.
 			ClearCache();
 			_url = "";
-			_isRolling = true;
 			_startDetectionThreads();			
 			_bufferSizeIndicationTimer.Enabled = true;
 		}

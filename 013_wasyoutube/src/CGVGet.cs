@@ -10,7 +10,7 @@ namespace was.youtube
     {
     }
 
-    public CGVGet(string WatchURL, string tempSaveRoot)
+    public CGVGet(string WatchURL, string tempSaveRoot) : base(WatchURL, tempSaveRoot)
     {
     }
 
@@ -85,7 +85,7 @@ namespace was.youtube
 
         indexStart += findIndicator.Length;
         videoElement = _html.Substring(indexStart);
-        videoElement = videoElement.Substring(0, videoElement.IndexOf("&")-1);
+        videoElement = videoElement.Substring(0, videoElement.IndexOf("&"));
         // Only %3D and %26 are decoded, and other escapes stay encoded. For example, "a%3Db%26c"
         // becomes "a=b&c".
         videoElement = videoElement.Replace("%3D", "=");
