@@ -109,6 +109,15 @@ namespace was.tests
         }
 
         [Fact]
+        public void EmptyListsLeaveTheConnectionUsable()
+        {
+            Assert.Null(SQLOperations.GetAllDomainDetails());
+            Assert.Null(SQLOperations.GetAllAdultDomainDetails());
+            SQLOperations.AddDomain("http://www.example.com");
+            Assert.Equal(1, Convert.ToInt32(Execute("SELECT vtotal FROM qusage WHERE domain=@p0", "example.com")));
+        }
+
+        [Fact]
         public void DomainFromURLKeepsTheLastTwoLabels()
         {
             Assert.Equal("example.com", SQLOperations.DomainFromURL("http://www.videos.Example.com/watch/clip.flv"));

@@ -311,6 +311,7 @@ namespace was.evtevo
             // null.
             if ((reader == null) || (reader.HasRows == false))
                 {
+                if (reader != null) reader.Close();
                 return null;
                 }
 
@@ -346,6 +347,7 @@ namespace was.evtevo
             MySqlDataReader reader = _sqlTools.GetMySQLQueryReader(tsql);
             if ((reader == null) || (reader.HasRows == false))
                 {
+                if (reader != null) reader.Close();
                 return null;
                 }
 
