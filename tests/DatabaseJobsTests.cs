@@ -69,7 +69,8 @@ namespace was.tests
         [Fact]
         public void DomainListsHoldOnlyTheirFlaggedRowsInOrder()
         {
-            AddUsage("b.com", 1, 1, 0);
+            // Stored with '©' for its dot, it is listed with the dot.
+            AddUsage("b©com", 1, 1, 0);
             AddUsage("a.com", 1, DBNull.Value, 1);
             AddUsage("c.com", 0, 0, 1);
 
