@@ -17,46 +17,29 @@ namespace was.tests
     public class DetectionTests : IDisposable
     {
         private readonly IPAddress _address = IPAddress.Parse(Environment.GetEnvironmentVariable("WAS_NETNS_ADDRESS"));
-        private readonly TcpListener _listener;
+        private readonly LocalHttpServer _server;
         private readonly List<string> _found = new List<string>();
 
         public DetectionTests()
         {
-            _listener = new TcpListener(_address, 0);
-            _listener.Start();
-            new Thread(delegate()
-            {
-                try
-                {
-                    while (true)
-                        using (TcpClient client = _listener.AcceptTcpClient())
-                        {
-                            client.GetStream().Read(new byte[4096], 0, 4096);
-                            byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 0\r\n\r\n");
-                            client.GetStream().Write(answer, 0, answer.Length);
-                        }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            _server = new LocalHttpServer(_address);
         }
 
         public void Dispose()
         {
-            _listener.Stop();
+            _server.Dispose();
         }
 
         private string Base
         {
-            get { return "http://" + _address + ":" + ((IPEndPoint)_listener.LocalEndpoint).Port; }
+            get { return _server.Url(""); }
         }
 
         private void Get(string path)
         {
             using (TcpClient client = new TcpClient())
             {
-                client.Connect((IPEndPoint)_listener.LocalEndpoint);
+                client.Connect(_address, _server.Port);
                 byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: " + Base.Substring(7) + "\r\n\r\n");
                 client.GetStream().Write(request, 0, request.Length);
                 client.GetStream().Read(new byte[4096], 0, 4096);
