@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
 # Builds every part and runs all the tests on a clean checkout, as root. It installs what is
-# missing, starts MariaDB on 127.0.0.1 and makes the network namespace that URL detection runs
-# in, and removes both when it ends.
+# missing, starts MariaDB on 127.0.0.1, makes the network namespace that URL detection runs in
+# with an HTTP listener outside it, and removes all of them when it ends.
 set -u
 cd "$(dirname "$0")"
 
 missing=""
-for need in mono:mono-complete xvfb-run:xvfb xauth:xauth mariadbd:mariadb-server ip:iproute2 gcc:gcc; do
+for need in mono:mono-complete xvfb-run:xvfb xauth:xauth mariadbd:mariadb-server ip:iproute2 gcc:gcc python3:python3; do
   command -v "${need%%:*}" >/dev/null 2>&1 || [ -x "/usr/sbin/${need%%:*}" ] || missing="$missing ${need#*:}"
 done
 if [ -n "$missing" ]; then
@@ -15,6 +15,7 @@ fi
 
 work=$(mktemp -d)
 cleanup() {
+  [ -f "$work/http.pid" ] && kill "$(cat "$work/http.pid")" 2>/dev/null
   [ -f "$work/db.pid" ] && kill "$(cat "$work/db.pid")" 2>/dev/null
   while [ -f "$work/db.pid" ]; do sleep 0.5; done
   ip netns del wastest 2>/dev/null
@@ -23,11 +24,12 @@ cleanup() {
 }
 trap cleanup EXIT
 
-# Settings of the run: the program's state in fresh folders, and its SQL server on this machine.
-export MONO_IOMAP=all MONO_REGISTRY_PATH="$work/registry" XDG_DATA_HOME="$work/data" WAS_SQL_SERVER=127.0.0.1
-mkdir -p "$MONO_REGISTRY_PATH" "$XDG_DATA_HOME"
-
 dotnet build was.slnx -v q -nologo || exit 1
+
+# Settings of the run: the program's state (Mono's registry under HOME, the key file under
+# XDG_DATA_HOME) in fresh folders, and its SQL server on this machine.
+export MONO_IOMAP=all HOME="$work/home" XDG_DATA_HOME="$work/data" WAS_SQL_SERVER=127.0.0.1
+mkdir -p "$HOME" "$XDG_DATA_HOME"
 
 # MariaDB for the usage statistics and domain criteria.
 mariadb-install-db --no-defaults --user=root --datadir="$work/db" --auth-root-authentication-method=normal --skip-test-db >/dev/null || exit 1
@@ -51,9 +53,13 @@ ip netns exec wastest ip addr add 10.213.7.2/24 dev wasveth0 &&
 ip netns exec wastest ip link set wasveth0 up &&
 ip netns exec wastest ip link set lo up &&
 ip netns exec wastest ip route add default via 10.213.7.1 || exit 1
+# The listener that detection's requests leave the namespace for, on the veth pair's other end.
+mkdir -p "$work/www" || exit 1
+python3 -m http.server 18080 --bind 10.213.7.1 --directory "$work/www" >/dev/null 2>&1 &
+echo $! > "$work/http.pid"
 
 xvfb-run -a dotnet test tests/was.tests.csproj --no-build --filter "Category!=NetNs"
 outside=$?
-WAS_NETNS_ADDRESS=10.213.7.2 ip netns exec wastest xvfb-run -a dotnet test tests/was.tests.csproj --no-build --filter "Category=NetNs"
+WAS_NETNS_ADDRESS=10.213.7.2 WAS_NETNS_LISTENER=http://10.213.7.1:18080 ip netns exec wastest xvfb-run -a dotnet test tests/was.tests.csproj --no-build --filter "Category=NetNs"
 inside=$?
 [ $outside = 0 ] && [ $inside = 0 ]

@@ -11,36 +11,27 @@ namespace was.tests
 {
     /// <summary>
     /// Run as root inside the network namespace that the test command makes; WAS_NETNS_ADDRESS
-    /// is the address of its adapter, and all traffic here goes to it.
+    /// is the address of its adapter, and WAS_NETNS_LISTENER the HTTP listener that the test
+    /// command starts outside it, on the veth pair's other end, so every request leaves the adapter.
     /// </summary>
     [Trait("Category", "NetNs")]
-    public class DetectionTests : IDisposable
+    public class DetectionTests
     {
         private readonly IPAddress _address = IPAddress.Parse(Environment.GetEnvironmentVariable("WAS_NETNS_ADDRESS"));
-        private readonly LocalHttpServer _server;
+        private readonly Uri _listener = new Uri(Environment.GetEnvironmentVariable("WAS_NETNS_LISTENER"));
         private readonly List<string> _found = new List<string>();
-
-        public DetectionTests()
-        {
-            _server = new LocalHttpServer(_address);
-        }
-
-        public void Dispose()
-        {
-            _server.Dispose();
-        }
 
         private string Base
         {
-            get { return _server.Url(""); }
+            get { return "http://" + _listener.Authority; }
         }
 
         private void Get(string path)
         {
             using (TcpClient client = new TcpClient())
             {
-                client.Connect(_address, _server.Port);
-                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: " + Base.Substring(7) + "\r\n\r\n");
+                client.Connect(_listener.Host, _listener.Port);
+                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: " + _listener.Authority + "\r\n\r\n");
                 client.GetStream().Write(request, 0, request.Length);
                 client.GetStream().Read(new byte[4096], 0, 4096);
             }
@@ -59,7 +50,7 @@ namespace was.tests
         public void RollingDetectionReportsEachVideoRequestUntilEnded()
         {
             URLDetection detection = NewDetection();
-            detection.BeginDetection();
+            detection.BeginDetection(null);
             Get("/clip.flv");
             Get("/page.html");
             Get("/second.flv");

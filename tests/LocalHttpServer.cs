@@ -9,25 +9,18 @@ using System.Threading;
 namespace was.tests
 {
     /// <summary>
-    /// A small HTTP server on 127.0.0.1 (or the address given) for the tests. It answers by the
-    /// request's path and query, whether the request came straight or through it as a proxy (an
-    /// absolute URL).
+    /// A small HTTP server on 127.0.0.1 for the tests. It answers by the request's path and
+    /// query, whether the request came straight or through it as a proxy (an absolute URL).
     /// </summary>
     public class LocalHttpServer : IDisposable
     {
-        private readonly IPAddress _address;
         private readonly TcpListener _listener;
         private readonly Dictionary<string, KeyValuePair<string, byte[]>> _routes = new Dictionary<string, KeyValuePair<string, byte[]>>();
         public readonly List<string> Requests = new List<string>();
 
-        public LocalHttpServer() : this(IPAddress.Loopback)
+        public LocalHttpServer()
         {
-        }
-
-        public LocalHttpServer(IPAddress address)
-        {
-            _address = address;
-            _listener = new TcpListener(address, 0);
+            _listener = new TcpListener(IPAddress.Loopback, 0);
             _listener.Start();
             new Thread(_serve) { IsBackground = true }.Start();
         }
@@ -39,7 +32,7 @@ namespace was.tests
 
         public string Url(string path)
         {
-            return "http://" + _address + ":" + Port + path;
+            return "http://127.0.0.1:" + Port + path;
         }
 
         public void Answer(string path, string status, byte[] body)

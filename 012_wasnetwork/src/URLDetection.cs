@@ -154,13 +154,16 @@ namespace was.network
 			}
 
 			// This is set to the page of the Flash Video container, so if our FLV/Get Video detection fails, we can reload the page.
-			_url = TargetAddress.AbsoluteUri.Replace("http://", "");
-			index = _url.IndexOf("/");
-			if (index > 0)
-				_url = _url.Substring(0, index);
-			_url = "http://" + _url;
+			if (TargetAddress != null)
+			{
+				_url = TargetAddress.AbsoluteUri.Replace("http://", "");
+				index = _url.IndexOf("/");
+				if (index > 0)
+					_url = _url.Substring(0, index);
+				_url = "http://" + _url;
 
-			_flashBrowser.LoadAddress(TargetAddress);
+				_flashBrowser.LoadAddress(TargetAddress);
+			}
 
 			// This will start monitoring before the flash blip hits the page.
 			BeginDetection();
