@@ -122,7 +122,7 @@ namespace was.network
 		public void Shutdown()
 		{
 			StopReceiveMonitor();
-			if (_receiveThread != null && _receiveThread != Thread.CurrentThread)
+			if (_receiveThread != null)
 				_receiveThread.Join();
 			_receiveThread = null;
 			if (_socket >= 0)
