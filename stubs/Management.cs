@@ -9,7 +9,7 @@ using System.Net.Sockets;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private string _query;
 
@@ -53,9 +53,13 @@ namespace System.Management
             }
             return new ManagementObjectCollection(adapters);
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private List<ManagementObject> _objects;
 
@@ -68,15 +72,25 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+            _objects.Clear();
+        }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private PropertyDataCollection _properties = new PropertyDataCollection();
 
         public PropertyDataCollection Properties
         {
             get { return _properties; }
+        }
+
+        // Nothing native is held here, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 

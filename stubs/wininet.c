@@ -24,3 +24,8 @@ int DeleteUrlCacheEntryA(const char *url)
     errno = ERROR_FILE_NOT_FOUND;
     return 0;
 }
+
+int FindCloseUrlCache(void *find)
+{
+    return 1;
+}

@@ -52,7 +52,7 @@ namespace was.tests
             SQLOperations operations = new SQLOperations();
             Assert.True(SQLOperations.Connect());
             SQLOperations.AddDomain("http://www.Example.com");
-            SQLOperations.AddDomain("http://www.Example.com");
+            SQLOperations.AddDomain("https://www.Example.com");
             SQLOperations.UpdateDomainPassedCount("example.com");
             SQLOperations.UpdateDomainFailedCount("example.com");
             SQLOperations.UpdateDomainFailedCount("example.com");
@@ -122,12 +122,14 @@ namespace was.tests
         public void DomainFromURLKeepsTheLastTwoLabels()
         {
             Assert.Equal("example.com", SQLOperations.DomainFromURL("http://www.videos.Example.com/watch/clip.flv"));
+            Assert.Equal("example.com", SQLOperations.DomainFromURL("https://www.example.com/watch"));
         }
 
         [Fact]
         public void DomainCriteriaComeFromTheDatabase()
         {
-            Execute("INSERT INTO QAD (domain, mustcontain) VALUES (@p0, @p1), (@p2, NULL)", "example.com", "cdn.,media.", "other.org");
+            // A domain listed twice, in another case, keeps its later strings.
+            Execute("INSERT INTO QAD (domain, mustcontain) VALUES (@p0, @p1), (@p2, @p3), (@p4, NULL)", "Example.com", "old.", "example.com", "cdn.,media.", "other.org");
 
             DomainURLCriteria criteria = new DomainURLCriteria();
             Assert.Equal(new string[] { "example.com" }, criteria.GetDomains());

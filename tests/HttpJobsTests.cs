@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
+using System.Threading;
 using was.updatecheck;
 using was.youtube;
 using Xunit;
@@ -34,7 +36,7 @@ namespace was.tests
             return AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Run);
         }
 
-        // The check leaves its response open, so each answer comes from a server of its own.
+        // Each answer comes from a server of its own, which a null answer shuts down first.
         private static bool UpdateAvailableWhenServerSays(string answer)
         {
             using (LocalHttpServer server = new LocalHttpServer())
@@ -57,6 +59,18 @@ namespace was.tests
             Assert.False(UpdateAvailableWhenServerSays("1.05"));
             Assert.False(UpdateAvailableWhenServerSays("no number"));
             Assert.False(UpdateAvailableWhenServerSays(null));
+
+            // The server's dot-formatted version reads the same where the comma is the decimal separator.
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(UpdateAvailableWhenServerSays("2.0"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace was.updatecheck
                     }
                 }
                 while (count > 0);
+                response.Close();
             }
             catch (Exception)
             {

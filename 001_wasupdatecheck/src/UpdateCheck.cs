@@ -1,6 +1,7 @@
 namespace was.updatecheck
 {
     using System;
+    using System.Globalization;
     using System.Reflection;
 
     public class UpdateCheck
@@ -23,8 +24,8 @@ namespace was.updatecheck
                     return false;
                 // A server string that fails to parse throws into the catch below, which reports
                 // no update.
-                currentVersion = Convert.ToDouble(str2);
-                currentApplicationVersion = Convert.ToDouble(version);
+                currentVersion = Convert.ToDouble(str2, CultureInfo.InvariantCulture);
+                currentApplicationVersion = Convert.ToDouble(version, CultureInfo.InvariantCulture);
                 if (currentVersion > currentApplicationVersion)
                     return true;
             }

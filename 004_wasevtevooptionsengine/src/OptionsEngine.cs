@@ -18,6 +18,7 @@ namespace was.evtevo.optionsengine
         private static RegistryKey RegistryPreAmble() {
             _regPermission = new RegistryPermission(RegistryPermissionAccess.AllAccess, @"HKEY_CURRENT_USER\Software");   
             RegistryKey regKey;
+            RegistryKey parentKey;
             regKey = Registry.CurrentUser.OpenSubKey("Software",true);
             // The subkey names are listed first so CreateSubKey is only called when the key is
             // absent and OpenSubKey otherwise.
@@ -25,10 +26,12 @@ namespace was.evtevo.optionsengine
             bool found = false;
             try {
                 found = allkeys.Contains("BraroMex");
+                parentKey = regKey;
                 if (!found)
                     regKey = regKey.CreateSubKey("BraroMex");
                 else
                     regKey = regKey.OpenSubKey("BraroMex", true);
+                parentKey.Close();
             } catch (Exception e) {
                 regKey = Registry.CurrentUser.OpenSubKey("Software", true);
                 return regKey;
@@ -38,10 +41,12 @@ namespace was.evtevo.optionsengine
                 allkeys.Clear();
                 allkeys.AddRange(regKey.GetSubKeyNames());
                 found = allkeys.Contains("Evtevo");
+                parentKey = regKey;
                 if (!found)
                     regKey = regKey.CreateSubKey("Evtevo");
                 else
                     regKey = regKey.OpenSubKey("Evtevo", true);
+                parentKey.Close();
             } catch (Exception e) {
                 regKey = Registry.CurrentUser.OpenSubKey("Software", true);
                 return regKey;
@@ -59,9 +64,12 @@ namespace was.evtevo.optionsengine
             string[] allkeys = regKey.GetValueNames();
             foreach (string key in allkeys) {
                 if (key.Equals(keyname)) {
-                    return regKey.GetValue(keyname);
+                    object value = regKey.GetValue(keyname);
+                    regKey.Close();
+                    return value;
                 }
             }
+            regKey.Close();
             return null;
         }
         public static void setKeyValue(string keyname, object value) {

@@ -68,13 +68,19 @@ namespace was.evtevo.processpanel
                 FileStream fileStream = new FileStream(dictionaryFileName, FileMode.Open);
                 StreamReader tr = new StreamReader(fileStream);
                 string element;
-                while ((element = tr.ReadLine()) != null)
+                try
                 {
-                    // The first malformed line stops reading; earlier entries stay and the load
-                    // still succeeds.
-                    if(!addToDictionaryFromString(element)) break;
+                    while ((element = tr.ReadLine()) != null)
+                    {
+                        // The first malformed line stops reading; earlier entries stay and the load
+                        // still succeeds.
+                        if(!addToDictionaryFromString(element)) break;
+                    }
                 }
-                fileStream.Close();
+                finally
+                {
+                    fileStream.Close();
+                }
             }
             return true;
         }
@@ -84,7 +90,8 @@ namespace was.evtevo.processpanel
             string[] t = line.Split(':');
             // Lines with no colon or more than one are rejected.
             if (t.Length != 2) return false;
-            _domainDictionary.Add(t[0].ToLower(), t[1]);
+            // A domain listed again replaces its earlier strings.
+            _domainDictionary[t[0].ToLower()] = t[1];
             return true;
         }
     }

@@ -38,12 +38,15 @@ namespace was.evtevo
                 return true;
 
             _sqlTools = new SQLTools();
-            // WAS_SQL_SERVER, when set, names the server in place of the default address.
+            // WAS_SQL_SERVER, WAS_SQL_USER and WAS_SQL_PASSWORD, when set, name the server and
+            // the account in place of the defaults.
             string server = Environment.GetEnvironmentVariable("WAS_SQL_SERVER");
+            string user = Environment.GetEnvironmentVariable("WAS_SQL_USER");
+            string password = Environment.GetEnvironmentVariable("WAS_SQL_PASSWORD");
             _sqlTools.Server = string.IsNullOrEmpty(server) ? "203.0.113.10" : server;
             _sqlTools.Database = "usage_domains";
-            _sqlTools.User = "usage_user";
-            _sqlTools.Password = "<password>";
+            _sqlTools.User = string.IsNullOrEmpty(user) ? "usage_user" : user;
+            _sqlTools.Password = password == null ? "<password>" : password;
 
             return _sqlTools.Connect();
             }
@@ -175,7 +178,7 @@ namespace was.evtevo
             // The domain is normalised before the lookup, so the existence check and the insert
             // use the same key. The first sighting inserts vtotal=1; later sightings go through
             // UpdateDomainVisitCount.
-            tdomain = domain.Replace("http://", "").Replace("www.", "").ToLower();
+            tdomain = domain.Replace("http://", "").Replace("https://", "").Replace("www.", "").ToLower();
             if (IsDomainPresentInUsageTable(tdomain) == false)
                 {
                 tsql = "INSERT into qusage (domain, vtotal, vfailed, vpassed ) values ('" + EscapeValue(tdomain) + "',1,0,0)";
@@ -225,7 +228,7 @@ namespace was.evtevo
         public static string DomainFromURL(string url)
             {
             string [] sa;
-            string domain = url.ToLower().Replace("http://", "").Replace("www.","");
+            string domain = url.ToLower().Replace("http://", "").Replace("https://", "").Replace("www.","");
             // The path is cut only when a slash follows at least one character; a slash at index 0
             // leaves the string whole.
             if (domain.IndexOf("/") > 0)

@@ -78,11 +78,13 @@ namespace was.network.database.sql
 		{
 			try
 			{
-				// Errors are swallowed; the outcome shows only in the connection state.
+				// A failed Open is written out and leaves the connection closed, so Connect
+				// returns false.
 				_conSQL.Open();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Console.WriteLine(ex.ToString());
 			}
 		}
 

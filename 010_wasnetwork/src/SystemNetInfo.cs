@@ -64,7 +64,10 @@ namespace was.network
 							ip_str = IPAddress.Value.ToString();
 						}
 					}
+					mo.Dispose();
 				}
+				moc.Dispose();
+				searcher.Dispose();
 
 				if (ip_str != "")
 				{

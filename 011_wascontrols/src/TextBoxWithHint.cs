@@ -118,7 +118,7 @@ namespace was.controls
         private void _setHint()
         {
             // if no hint string was set, get out of here.
-            if (_hint == "")
+            if (string.IsNullOrEmpty(_hint))
                 return;
 
             this.ForeColor = Color.Gray;

@@ -30,6 +30,9 @@ namespace was.network
 		[DllImport(@"wininet", SetLastError = true, CharSet = CharSet.Auto, EntryPoint = "DeleteUrlCacheEntryA", CallingConvention = CallingConvention.StdCall)]
 		public static extern bool DeleteUrlCacheEntry(IntPtr lpszUrlName);
 
+		[DllImport(@"wininet", SetLastError = true, CharSet = CharSet.Auto, EntryPoint = "FindCloseUrlCache", CallingConvention = CallingConvention.StdCall)]
+		public static extern bool FindCloseUrlCache(IntPtr hEnumHandle);
+
 		public static void clearIECache()
 		{
 			ClearFolder(new System.IO.DirectoryInfo(System.Environment.GetFolderPath(System.Environment.SpecialFolder.InternetCache)));
@@ -140,6 +143,7 @@ namespace was.network
 				}
 				continue;
 			}
+			FindCloseUrlCache(ptrEntry);
 			Marshal.FreeHGlobal(hEntry);
 		}
 

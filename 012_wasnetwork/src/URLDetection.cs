@@ -17,8 +17,9 @@ namespace was.network
 		#region Events
 
 		/// <summary>
-		/// These events are raised on worker threads: the queue thread or timer threads. Handlers
-		/// must marshal to the UI thread before touching controls.
+		/// These events are raised on worker threads: the queue thread or timer threads, save the
+		/// timeout's error, which comes on the browser form's thread. Handlers must marshal to the
+		/// UI thread before touching controls.
 		/// </summary>
 		public event URLDetectedEventHandler OnURLFound;
 		public event URLBufferSizeIndicationEventHandler OnBufferSizeIndicator;
@@ -98,6 +99,9 @@ namespace was.network
 			// Reading Handle creates the window handle if it does not exist yet, so _closeBrowser
 			// has a window to send WM_CLOSE to.
 			_browserhandle = _flashBrowser.Handle;
+			// The timeout ends detection, which closes and disposes the form, so it is raised on
+			// the form's thread.
+			_timeOutTimer.SynchronizingObject = _flashBrowser;
 			_flashBrowser.OnPageLoadComplete += new WebPageLoadCompleteEventHandler(_flashBrowser_OnPageLoadComplete);
 
 			_previousFLVURL = "";
@@ -215,7 +219,8 @@ namespace was.network
 			try
 			{
 				if (_dataQueue != null)
-					_dataQueue.Clear();
+					lock (_dataQueue)
+						_dataQueue.Clear();
 			}
 			catch (Exception)
 			{
@@ -262,7 +267,8 @@ namespace was.network
 		private void _ps_OnPacketReceivedEvent(object sender, CPayloadReceivedEventArgs prea)
 		{			
 			// A copy is queued, so later changes to the event's buffer cannot alter queued data.
-			_dataQueue.Enqueue((byte[])prea.Payload.Clone());
+			lock (_dataQueue)
+				_dataQueue.Enqueue((byte[])prea.Payload.Clone());
 
 			// Disabling and then enabling restarts the 500 ms countdown.
 			_timerExcessBufferRemoval.Enabled = false;
@@ -282,7 +288,10 @@ namespace was.network
 				{
 					while (_dataQueue.Count != 0 && _processing)
 					{
-						byte[] buffer = _dataQueue.Dequeue();
+						byte[] buffer;
+						// ClearCache may have emptied the queue since the count was read.
+						lock (_dataQueue)
+							buffer = _dataQueue.Count != 0 ? _dataQueue.Dequeue() : null;
 
 						if (buffer != null)
 							_parseData(buffer, buffer.Length);
@@ -329,7 +338,7 @@ namespace was.network
 
 							// trim incase there are odd spaces at the end or beginning.
 							for (int i = 0; i < strTpcLines.Length; i++)						
-								strTpcLines[i].Trim();
+								strTpcLines[i] = strTpcLines[i].Trim();
 
 							Hashtable tcpHeaders = new Hashtable();
 							// use the hashtable to clean the tcp headers.
@@ -356,7 +365,7 @@ namespace was.network
 							}
 							else
 								realurl = _url;
-							if (tcpHeaders.ContainsKey("get"))
+							if (tcpHeaders.ContainsKey("get") && realurl != null)
 							{
 								realurl += tcpHeaders["get"].ToString();
 								Console.WriteLine("get:" + tcpHeaders["get"].ToString());
@@ -609,14 +618,14 @@ namespace was.network
 
 		/// <summary>
 		/// This returns the text before the first terminator character. If none is found it returns
-		/// "". An empty string throws ArgumentOutOfRangeException.
+		/// the whole text, and an empty string gives "".
 		/// </summary>
 		private string _toEndOfLine(ref string data)
 		{
 			int pos = 0;
 			string r = "";
 
-			do
+			while (pos < data.Length)
 			{
 				r = data.Substring(pos, 1);
 				if (r == "\r" || r == "\n" || r == " " ||
@@ -626,8 +635,8 @@ namespace was.network
 					return data.Substring(0, pos);
 				}
 				pos++;
-			} while (pos < data.Length);
-			return "";
+			}
+			return data;
 		}
 
 		#endregion
