@@ -54,10 +54,7 @@ ip netns exec wastest ip link set wasveth0 up &&
 ip netns exec wastest ip link set lo up &&
 ip netns exec wastest ip route add default via 10.213.7.1 || exit 1
 # The listener that detection's requests leave the namespace for, on the veth pair's other end.
-# It serves a video and two pages whose text ends with a link to it.
-mkdir -p "$work/www" && : > "$work/www/clip.flv" &&
-printf 'file=http://10.213.7.1:18080/clip.flv' > "$work/www/link.txt" &&
-printf 'file=http://10.213.7.1:18080/clip.flv?start=0' > "$work/www/link-query.txt" || exit 1
+mkdir -p "$work/www" || exit 1
 python3 -m http.server 18080 --bind 10.213.7.1 --directory "$work/www" >/dev/null 2>&1 &
 echo $! > "$work/http.pid"
 

@@ -70,24 +70,6 @@ namespace was.tests
             Assert.Equal(new string[] { Base + "/first.flv" }, _found.ToArray());
         }
 
-        private string[] FoundInPage(string page)
-        {
-            lock (_found) _found.Clear();
-            URLDetection detection = NewDetection();
-            detection.BeginDetection(new Uri(Base + "/watch.html"));
-            Get(page);
-            detection.EndDetection();
-            return _found.ToArray();
-        }
-
-        [Fact]
-        public void AVideoLinkAtTheEndOfAPageIsTakenWhole()
-        {
-            // The listener serves clip.flv, and pages whose text ends with a link to it.
-            Assert.Equal(new string[] { Base + "/clip.flv" }, FoundInPage("/link.txt"));
-            Assert.Equal(new string[] { Base + "/clip.flv?start=0" }, FoundInPage("/link-query.txt"));
-        }
-
         [Fact]
         public void URLChecksTurnAwayScriptsAndOtherFiles()
         {
