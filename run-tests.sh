@@ -41,7 +41,7 @@ CREATE DATABASE usage_domains CHARACTER SET utf8mb4;
 CREATE USER 'usage_user'@'127.0.0.1' IDENTIFIED BY '<password>';
 GRANT ALL ON usage_domains.* TO 'usage_user'@'127.0.0.1';
 SQL
-mariadb --socket="$work/db.sock" -uroot usage_domains < 008_wasevtevo/schema.sql || exit 1
+mariadb --socket="$work/db.sock" -uroot usage_domains < was.evtevo/schema.sql || exit 1
 
 # The namespace: its adapter has an address and a default route via the veth pair's other end.
 ip netns del wastest 2>/dev/null; ip link del wasveth1 2>/dev/null
