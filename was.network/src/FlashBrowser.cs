@@ -206,7 +206,7 @@ namespace was.network
 
 		private WebBrowser _webBrowser;
 		private IHTMLDocument2 _htmlIDoc;
-		private ShockwaveFlashObjects.ShockwaveFlash _shfi;
+		private ShockwaveFlashObjects.ShockwaveFlash _shockwaveFlash;
 		private bool _foundFlashControl;
 
 		#endregion
@@ -215,7 +215,7 @@ namespace was.network
 
 		public ShockwaveFlashObjects.ShockwaveFlash FlashObject
 		{
-			get { return _shfi; }
+			get { return _shockwaveFlash; }
 		}
 
 		#endregion

@@ -20,10 +20,10 @@ namespace was.network
 			get { return _pageTitle; }
 		}
 
-		public URLDetectedEventArgs(string inurl, string tit)
+		public URLDetectedEventArgs(string url, string pageTitle)
 		{		
-			_url = inurl;
-			_pageTitle = tit;		
+			_url = url;
+			_pageTitle = pageTitle;		
 		}
 	}
 }

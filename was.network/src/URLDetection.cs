@@ -249,8 +249,7 @@ namespace was.network
 			{
 				if (OnErrorEvent != null)
 				{
-					URLDetectionErrorEventArgs urldeea = new URLDetectionErrorEventArgs(EErrorCodes.NO_NETWORK_FOUND, null);
-					OnErrorEvent(this, urldeea);
+					OnErrorEvent(this, new URLDetectionErrorEventArgs(EErrorCodes.NO_NETWORK_FOUND, null));
 				}
 			}
 			else
@@ -314,35 +313,35 @@ namespace was.network
 		/// how to proceed.  Scrape the required URL. Test it.
 		/// </summary>
 		/// <param name="data"></param>
-		/// <param name="p"></param>
-		private void _parseData(byte[] data, int p)
+		/// <param name="size"></param>
+		private void _parseData(byte[] data, int size)
 		{			
 			try
 			{
 				_url = null;
 
-				IPHeader ipHeader = new IPHeader(data, p);
+				IPHeader ipHeader = new IPHeader(data, size);
 
 				switch (ipHeader.ProtocolType)
 				{
 					#region Transmission Control. Use this one as it works more often.
 
 					case Protocol.TCP:
-						TCPHeader tcpheader = new TCPHeader(ipHeader.Data, p);
+						TCPHeader tcpheader = new TCPHeader(ipHeader.Data, size);
 						string strTcpData = System.Text.Encoding.UTF8.GetString(tcpheader.Data);
 
 						if (strTcpData.ToLower().Contains("flv") || strTcpData.ToLower().Contains("get_video") || strTcpData.ToLower().Contains("videodownload?"))
 						{
 							// seperate out the tcp data.
-							string[] strTpcLines = strTcpData.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+							string[] strTcpLines = strTcpData.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
 							// trim incase there are odd spaces at the end or beginning.
-							for (int i = 0; i < strTpcLines.Length; i++)						
-								strTpcLines[i] = strTpcLines[i].Trim();
+							for (int i = 0; i < strTcpLines.Length; i++)						
+								strTcpLines[i] = strTcpLines[i].Trim();
 
 							Hashtable tcpHeaders = new Hashtable();
 							// use the hashtable to clean the tcp headers.
-							foreach (string strTcpHeaderLines in strTpcLines)
+							foreach (string strTcpHeaderLines in strTcpLines)
 							{
 								// Each line splits on spaces, and the first token, lowercased,
 								// becomes the key. "GET /v.flv HTTP/1.1" gives "get" → "/v.flv",
@@ -447,7 +446,7 @@ namespace was.network
 			return true;
 		}
 
-		private void _processFoundVidURL(string rl)
+		private void _processFoundVidURL(string url)
 		{
 			// In rolling mode every match is reported, repeats included. Otherwise the loop and
 			// the timeout stop after the first match.
@@ -458,12 +457,12 @@ namespace was.network
 				ClearCache();
 			}
 
-			_previousFLVURL = rl;
+			_previousFLVURL = url;
 
-			Console.WriteLine(rl);
+			Console.WriteLine(url);
 
 			if (OnURLFound != null)
-				OnURLFound(this, new URLDetectedEventArgs(rl, ""));
+				OnURLFound(this, new URLDetectedEventArgs(url, ""));
 		}
 
 		/// <summary>
@@ -564,8 +563,8 @@ namespace was.network
 		{
 			int endpos = dataStr.IndexOf(key) + key.Length;
 			int iter = endpos;
-			string finX = "";
-			string tEX = "";
+			string urlEnd = "";
+			string urlStart = "";
 			
 			if (dataStr.StartsWith("http://") && dataStr.EndsWith(".flv"))
 				return dataStr;
@@ -590,30 +589,30 @@ namespace was.network
 			if (iter == 0)
 				return null;
 
-			tEX = "";
+			urlStart = "";
 			try
 			{
-				tEX = dataStr.Substring(iter, (endpos - iter));
+				urlStart = dataStr.Substring(iter, (endpos - iter));
 			}
 			catch (Exception e)
 			{
 				Console.WriteLine(e.ToString());
 			}
 
-			tEX = tEX.Trim();
+			urlStart = urlStart.Trim();
 
 			// This drops the method when the match came from a request line.
-			if (tEX.StartsWith("GET"))
-				tEX = tEX.Substring(3);
+			if (urlStart.StartsWith("GET"))
+				urlStart = urlStart.Substring(3);
 
-			tEX = tEX.Trim();
+			urlStart = urlStart.Trim();
 
-			string rex = dataStr.Substring(endpos);
-			finX = _toEndOfLine(ref rex).Trim();
-			finX = finX.TrimEnd();
-			finX = finX.TrimEnd('\"');
+			string rest = dataStr.Substring(endpos);
+			urlEnd = _toEndOfLine(ref rest).Trim();
+			urlEnd = urlEnd.TrimEnd();
+			urlEnd = urlEnd.TrimEnd('\"');
 
-			return tEX + finX;
+			return urlStart + urlEnd;
 		}
 
 		/// <summary>

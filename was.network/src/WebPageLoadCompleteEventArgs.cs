@@ -36,18 +36,18 @@ namespace was.network
         /// <summary>
         /// Default class constructor.
         /// </summary>
-        /// <param name="tit">
+        /// <param name="title">
         /// COM document title property
         /// </param>
-        /// <param name="fp">
+        /// <param name="flashOnPage">
         /// Whether a flash control is on the page
         /// </param>
-        public WebPageLoadCompleteEventArgs(string tit, bool fp)
+        public WebPageLoadCompleteEventArgs(string title, bool flashOnPage)
         {
             // Stored exactly as passed, with no null or empty check, so Title returns whatever the
             // caller supplied, including null.
-            _title = tit;
-            _flashOnPage = fp;
+            _title = title;
+            _flashOnPage = flashOnPage;
         }
 	}
 }
