@@ -388,7 +388,7 @@ namespace was.evtevo
         private static bool IsDomainPresentInUsageTable(string domain)
             {
             string tsql;
-            string culprit;
+            string storedDomain;
 
             tsql = "SELECT * FROM qusage WHERE domain='" + EscapeValue(domain) + "'";
             MySqlDataReader reader = _sqlTools.GetMySQLQueryReader(tsql);
@@ -401,8 +401,8 @@ namespace was.evtevo
                 {
                 // Stored names may hold '©' in place of dots; mapping them back lets "example©com"
                 // match "example.com". Only an exact match after this mapping counts as present.
-                culprit = reader.GetString(0).ToLower().Replace('©', '.');
-                if (culprit == domain.ToLower())
+                storedDomain = reader.GetString(0).ToLower().Replace('©', '.');
+                if (storedDomain == domain.ToLower())
                     {
                     reader.Close();
                     return true;

@@ -26,42 +26,41 @@ namespace was.network
 		public static byte[] IPAddress()
 		{
 
-			bool ret = NetworkInterface.GetIsNetworkAvailable();
-			if (ret == false)
+			if (!NetworkInterface.GetIsNetworkAvailable())
 				return null;
 
 			try
 			{								
 				string ip_str = "";
-				ArrayList a1 = new ArrayList(5);
+				ArrayList addresses = new ArrayList(5);
 				string query = "SELECT IPAddress,DefaultIPGateway from Win32_NetworkAdapterConfiguration WHERE IPEnabled=true";
 				ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
 				ManagementObjectCollection moc = searcher.Get();				
 				foreach (ManagementObject mo in moc)
 				{
-					PropertyData IPAddress = mo.Properties["IPAddress"];
-					PropertyData DefaultIPGateway = mo.Properties["DefaultIPGateway"];					
+					PropertyData ipAddress = mo.Properties["IPAddress"];
+					PropertyData defaultIPGateway = mo.Properties["DefaultIPGateway"];					
 					// Only adapters with a default gateway are considered; DefaultIPGateway is
 					// null on adapters without one.
-					if (IPAddress.IsLocal && DefaultIPGateway.Value != null )
+					if (ipAddress.IsLocal && defaultIPGateway.Value != null )
 					{
-						if (IPAddress.IsArray)
+						if (ipAddress.IsArray)
 						{
-							string[] a = (string[])IPAddress.Value;
-							for (int x = 0; x <= a.GetUpperBound(0); x++)
+							string[] adapterAddresses = (string[])ipAddress.Value;
+							for (int x = 0; x <= adapterAddresses.GetUpperBound(0); x++)
 							{
-								a1.Add(a[x]); 
+								addresses.Add(adapterAddresses[x]); 
 							}
-                         	// a1 accumulates across every matching adapter and is never cleared,
-                         	// so a1[0] stays the first address of the first adapter with a
+                         	// addresses accumulates across every matching adapter and is never cleared,
+                         	// so addresses[0] stays the first address of the first adapter with a
                          	// gateway, even if later adapters match.
-                         	if( a1.Count > 0 ) 
-								ip_str = (string)a1[0];
+                         	if( addresses.Count > 0 ) 
+								ip_str = (string)addresses[0];
                             
 						}
 						else
 						{
-							ip_str = IPAddress.Value.ToString();
+							ip_str = ipAddress.Value.ToString();
 						}
 					}
 					mo.Dispose();
@@ -90,19 +89,18 @@ namespace was.network
 
 		public static NetworkAdaptorTypes GetConnectedAdaptortype()
 		{
-			bool ret=NetworkInterface.GetIsNetworkAvailable();
-			if( ret == false)
+			if (!NetworkInterface.GetIsNetworkAvailable())
 				return NetworkAdaptorTypes.NONE;
 
 			// Stays NONE when no interface passes the filter, even though the network is reported
 			// available.
 			NetworkAdaptorTypes netType = NetworkAdaptorTypes.NONE;
 
-            NetworkInterface[] _netInf = NetworkInterface.GetAllNetworkInterfaces();
+            NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
 
             // No break after a match, so the type of the last up, non-loopback, non-tunnel
             // interface in enumeration order is returned.
-            foreach (NetworkInterface n in _netInf)
+            foreach (NetworkInterface n in interfaces)
             {
                 // Find the network interface which is up and is neither loopback nor tunnel.
                 if (n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.NetworkInterfaceType != NetworkInterfaceType.Tunnel)

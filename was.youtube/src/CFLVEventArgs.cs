@@ -18,10 +18,10 @@ namespace was.youtube
     /// <summary>
     /// The status parameter becomes ContactOK.
     /// </summary>
-    public CFLVContactCompleteEventArgs(bool status, string _title, bool mature)
+    public CFLVContactCompleteEventArgs(bool status, string title, bool mature)
     {
       this.ContactOK = status;
-      this.Title = _title;
+      this.Title = title;
       this.IsMatureContent = mature;
     }
     
